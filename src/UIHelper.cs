@@ -1,0 +1,40 @@
+/*
+ * Hit-testing helpers: finding the TreeViewItem under a point, and telling whether a point lies in
+ * the upper half of an element.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+
+namespace ZalmeFen.Controls.Components
+{
+    public static class UIHelper
+    {
+        public static UIElement GetUIElement(ItemsControl container, Point position)
+        {
+            // Walks up the visual tree from the element that was hit and returns the nearest
+            // TreeViewItem ancestor, or null if there is none.
+            UIElement obj = container.InputHitTest(position) as UIElement;
+            if (obj != null)
+            {
+                for (; obj != null; obj = VisualTreeHelper.GetParent(obj) as UIElement)
+                {
+                    if (obj is TreeViewItem)
+                        return obj as UIElement;
+                }
+            }
+
+            return null;
+        }
+
+        public static bool IsPositionAboveElement(UIElement i, Point relativePosition)
+        {
+            // i must be a FrameworkElement, and the point must be relative to it.
+            if (relativePosition.Y < ((FrameworkElement)i).ActualHeight / 2)
+                return true;
+            else
+                return false;
+        }
+    }
+}
