@@ -1,7 +1,7 @@
 /*
  * Base for objects that report property changes. It raises PropertyChanged for one name, for
  * several names in turn, or for a name taken from a property lambda through
- * PropertySupport.ExtractPropertyName.
+ * ViewModelBase.GetPropertyName.
  */
 using System;
 using System.ComponentModel;
@@ -36,7 +36,7 @@ namespace ZalmeFen.Controls.Components
 
         protected void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression)
         {
-            string name = PropertySupport.ExtractPropertyName(propertyExpression);
+            string name = ViewModelBase.GetPropertyName(propertyExpression);
             RaisePropertyChanged(name);
         }
     }

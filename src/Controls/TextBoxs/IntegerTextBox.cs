@@ -3,16 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
-using ZalmeFen.Constants;
-using ZalmeFen.Core;
-using ZalmeFen.Enums.Constants;
-using ZalmeFen.Helpers.Constants;
 using Control = System.Windows.Controls.Control;
 using ScrollBar = System.Windows.Controls.Primitives.ScrollBar;
 using Thickness = System.Windows.Thickness;
-using ZalmeFen.Resources;
-using ZalmeFen.UtilityService;
-using ZalmeFen.Helpers.Controls;
 using System.Windows.Controls.Primitives;
 
 namespace ZalmeFen.Controls.Components.Controls.TextBoxs
@@ -269,7 +262,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         /// <param name="e">The event argument</param>
         private static void OnIsZeroAllowedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as IntegerTextBox).OnMaximumChanged(e);
+            (d as IntegerTextBox).OnIsZeroAllowedChanged(e);
         }
 
         private void OnIsZeroAllowedChanged(DependencyPropertyChangedEventArgs e)
