@@ -1,7 +1,8 @@
 /*
  * Parameterless command that wraps an action and an optional bool predicate. The ICommand members
  * ignore their parameter and forward to the public CanExecute and Execute. Change notifications
- * come from CommandManager.RequerySuggested unless automatic requery is disabled.
+ * come from RaiseCanExecuteChanged, and from CommandManager.RequerySuggested unless automatic
+ * requery is disabled.
  */
 using System;
 using System.Collections.Generic;
@@ -11,12 +12,12 @@ namespace ZalmeFen.Controls.Components
 {
     public class DelegateCommand : ICommand
     {
-        private List<WeakReference> _canExecuteChangedHandlers;
+        private List<WeakReference> _canExecuteChangedHandlers = new List<WeakReference>();
         private readonly Action _executeMethod = null;
         private readonly Func<bool> _canExecuteMethod = null;
         /// <summary>
-        /// When true, handlers added to CanExecuteChanged are not subscribed anywhere, so the
-        /// command never notifies bound controls by itself.
+        /// When true, handlers added to CanExecuteChanged are not subscribed to
+        /// CommandManager.RequerySuggested, so only RaiseCanExecuteChanged notifies them.
         /// </summary>
         private bool _isAutomaticRequeryDisabled = false;
 
@@ -50,8 +51,8 @@ namespace ZalmeFen.Controls.Components
         }
 
         /// <summary>
-        /// Only calls the OnCanExecuteChanged hook, which does nothing here; a derived class must
-        /// override it for this call to have any effect.
+        /// Calls the OnCanExecuteChanged hook, which notifies every CanExecuteChanged handler that
+        /// is still alive.
         /// </summary>
         public void RaiseCanExecuteChanged()
         {
@@ -60,14 +61,33 @@ namespace ZalmeFen.Controls.Components
 
         protected virtual void OnCanExecuteChanged()
         {
+            // Handlers are held weakly, so a collected subscriber is dropped here instead of kept.
+            foreach (WeakReference reference in _canExecuteChangedHandlers.ToArray())
+            {
+                EventHandler handler = reference.Target as EventHandler;
+                if (handler == null)
+                    _canExecuteChangedHandlers.Remove(reference);
+                else
+                    handler(this, EventArgs.Empty);
+            }
         }
 
         #region ICommand Members
 
         public event EventHandler CanExecuteChanged
         {
-            add { if (!_isAutomaticRequeryDisabled) CommandManager.RequerySuggested += value; }
-            remove { if (!_isAutomaticRequeryDisabled) CommandManager.RequerySuggested -= value; }
+            add
+            {
+                if (!_isAutomaticRequeryDisabled) CommandManager.RequerySuggested += value;
+                _canExecuteChangedHandlers.Add(new WeakReference(value));
+            }
+            remove
+            {
+                if (!_isAutomaticRequeryDisabled) CommandManager.RequerySuggested -= value;
+                int index = _canExecuteChangedHandlers.FindLastIndex(reference => reference.Target as EventHandler == value);
+                if (index >= 0)
+                    _canExecuteChangedHandlers.RemoveAt(index);
+            }
         }
 
         bool ICommand.CanExecute(object parameter)
