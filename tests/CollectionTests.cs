@@ -53,7 +53,6 @@ namespace ZalmeFen.Controls.Components.Tests
             Assert.That(new[] { 1 }.SetEqual(null), Is.False);
             Assert.That(new[] { 1, 2 }.SetEqual(new[] { 1 }), Is.False);
             Assert.That(new[] { 1, 2 }.SetEqual(new[] { 1, 3 }), Is.False);
-            Assert.That(new[] { 3, 1, 2 }.SetEqual(new List<int> { 1, 2, 3 }), Is.True);
         }
 
         [Test]

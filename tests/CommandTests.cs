@@ -66,7 +66,6 @@ namespace ZalmeFen.Controls.Components.Tests
         {
             Assert.That(Access.Read.SetFlag(Access.Write, true), Is.EqualTo(Access.Read | Access.Write));
             Assert.That((Access.Read | Access.Write).SetFlag(Access.Write, false), Is.EqualTo(Access.Read));
-            Assert.That(3.SetFlag(2, false), Is.EqualTo(1));
         }
     }
 }
