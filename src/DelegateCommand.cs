@@ -33,9 +33,15 @@ namespace ZalmeFen.Controls.Components
 
         public bool CanExecute(object parameter)
         {
-            // A null parameter reaches the predicate as default(T), for example 0 for int.
+            // A null parameter reaches the predicate as default(T), for example 0 for int; a
+            // convertible value of another type is changed to T as in Execute.
             if (canExecutePredicate != null)
+            {
+                if (parameter != null && parameter.GetType() != typeof(T) && parameter is IConvertible)
+                    parameter = Convert.ChangeType(parameter, typeof(T), null);
+
                 return canExecutePredicate(parameter == null ? default(T) : (T)parameter);
+            }
             
             return true;
         }

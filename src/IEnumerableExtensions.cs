@@ -2,8 +2,9 @@
  * Extension methods over sequences: running an action per item, checking that all items share a
  * value, membership and set equality tests, lazy element conversion, copying to a Collection<T>
  * and joining strings with a separator. Most enumerate the source once and stop early when the
- * answer is known. SetEqual counts both sequences first and may rewind the second. Convert does no
- * work until its result is enumerated, and each enumeration starts a fresh pass over the source.
+ * answer is known. SetEqual counts both sequences first and may enumerate the second again. Convert
+ * does no work until its result is enumerated, and each enumeration starts a fresh pass over the
+ * source, which it disposes.
  */
 using System;
 using System.Collections;
@@ -103,7 +104,8 @@ namespace ZalmeFen.Controls.Components
 
         /// <summary>
         /// Returns false when either sequence is null or their counts differ; otherwise every item
-        /// of first must be found in second under the comparer.
+        /// of first must match an item of second under the comparer, and each item of second
+        /// matches only once.
         /// </summary>
         public static bool SetEqual<TSource>(this IEnumerable<TSource> first, IEnumerable<TSource> second, IEqualityComparer<TSource> comparer)
         {
@@ -112,13 +114,15 @@ namespace ZalmeFen.Controls.Components
 
             // Count() walks each sequence unless it is a collection, so both sources must allow
             // being enumerated again afterwards.
-            if (first.Count() != second.Count())
+            bool[] matched = new bool[second.Count()];
+            if (first.Count() != matched.Length)
                 return false;
 
             // One enumerator over second is shared by all items of first. Each search continues
-            // after the previous match and wraps around at most once through Reset, and a full
-            // wrap without a match returns false.
+            // after the previous match, skips the items already matched and wraps around at most
+            // once through a new enumerator, and a full wrap without a match returns false.
             IEnumerator<TSource> secondEnumerator = second.GetEnumerator();
+            int position = -1;
             foreach (TSource firstItem in first)
             {
                 bool resetted = false;
@@ -126,15 +130,21 @@ namespace ZalmeFen.Controls.Components
                 {
                     if (secondEnumerator.MoveNext())
                     {
-                        if (comparer.Equals(firstItem, secondEnumerator.Current))
+                        position++;
+                        if (!matched[position] && comparer.Equals(firstItem, secondEnumerator.Current))
+                        {
+                            matched[position] = true;
                             break;
+                        }
                     }
                     else
                     {
                         if (resetted)
                             return false;
                         
-                        secondEnumerator.Reset();
+                        secondEnumerator.Dispose();
+                        secondEnumerator = second.GetEnumerator();
+                        position = -1;
                         resetted = true;
                     }
                 }
@@ -178,7 +188,11 @@ namespace ZalmeFen.Controls.Components
                     return false;
             }
 
-            public void Dispose() { }
+            public void Dispose()
+            {
+                if (enumerator != null)
+                    enumerator.Dispose();
+            }
 
             public void Reset()
             {

@@ -38,6 +38,7 @@ namespace ZalmeFen.Controls.Components.Tests
             Assert.That(words.ToCollection(), Is.EqualTo(words));
             Assert.That(words.Combine(", "), Is.EqualTo("ab, Cd, ef"));
             Assert.That(words.SetEqual(new[] { "ef", "ab", "Cd" }), Is.True);
+            Assert.That(words.SetEqual(new[] { "ef", "ab", "Cd" }.Select(w => w)), Is.True);
         }
 
         [Test]
@@ -53,6 +54,7 @@ namespace ZalmeFen.Controls.Components.Tests
             Assert.That(new[] { 1 }.SetEqual(null), Is.False);
             Assert.That(new[] { 1, 2 }.SetEqual(new[] { 1 }), Is.False);
             Assert.That(new[] { 1, 2 }.SetEqual(new[] { 1, 3 }), Is.False);
+            Assert.That(new[] { 1, 1 }.SetEqual(new[] { 1, 2 }), Is.False);
         }
 
         [Test]

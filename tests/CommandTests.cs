@@ -46,6 +46,7 @@ namespace ZalmeFen.Controls.Components.Tests
 
             Assert.That(received, Is.EqualTo(new[] { 5, 0 }));
             Assert.That(command.CanExecute(12), Is.False);
+            Assert.That(command.CanExecute("12"), Is.False);
             Assert.That(command.CanExecute(null), Is.True);
             Assert.Throws<ArgumentNullException>(() => new DelegateCommand<int>(null));
         }

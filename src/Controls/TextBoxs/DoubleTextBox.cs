@@ -114,7 +114,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 var zeroValue = 0.0;
                 ConvertToValue("0", out zeroValue);
                 var result = (bool)GetValue(CanSetMinimumProperty);
-                if (Minimum.Value.CompareTo(zeroValue) == 0 && !IsZeroAllowed)
+                if (Minimum.HasValue && Minimum.Value.CompareTo(zeroValue) == 0 && !IsZeroAllowed)
                 {
                     result = false;
                 }
@@ -133,7 +133,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 var zeroValue = 0.0;
                 ConvertToValue("0", out zeroValue);
                 var result = (bool)GetValue(CanSetMaximumProperty);
-                if (Maximum.Value.CompareTo(zeroValue) == 0 && !IsZeroAllowed)
+                if (Maximum.HasValue && Maximum.Value.CompareTo(zeroValue) == 0 && !IsZeroAllowed)
                 {
                     result = false;
                 }
@@ -290,7 +290,11 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             value = 0d;
             if (!string.IsNullOrWhiteSpace(newValue))
             {
-                if (ConvertToValue(newValue, out value) && ValidateValueAndSetError(value))
+                if (!ConvertToValue(newValue, out value))
+                {
+                    Error = "Value should be a number";
+                }
+                else if (ValidateValueAndSetError(value))
                 {
                     isValid = true;
                 }
@@ -320,7 +324,11 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             value = 0d;
             if (!string.IsNullOrWhiteSpace(newValue))
             {
-                if (ConvertToValue(newValue, out value) && ValidateCustomValueAndSetError(value))
+                if (!ConvertToValue(newValue, out value))
+                {
+                    Error = "Value should be a number";
+                }
+                else if (ValidateCustomValueAndSetError(value))
                 {
                     isValid = true;
                 }
@@ -700,7 +708,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             {
                 digitsAfterDot = Format.Substring(indexOfFirstHash).Length;
             }
-            var lowestVal = CeilingRound(minimumValue, digitsAfterDot);
+            var lowestVal = indexOfFirstHash > 0 ? CeilingRound(minimumValue, digitsAfterDot) : minimumValue;
             return lowestVal.ToString(CultureInfo.CurrentCulture);
         }
 
@@ -713,7 +721,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             {
                 digitsAfterDot = Format.Substring(indexOfFirstHash).Length;
             }
-            var lowestVal = FloorRound(maximumValue, digitsAfterDot);
+            var lowestVal = indexOfFirstHash > 0 ? FloorRound(maximumValue, digitsAfterDot) : maximumValue;
             return lowestVal.ToString(CultureInfo.CurrentCulture);
         }
 
@@ -745,8 +753,15 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
 
         protected double GetIncrementedValue(double value, int incrementCount)
         {
-            return double.Parse((value + (Increment.Value * incrementCount))
-                .ToString(Format, CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+            var newValue = value + (Increment.Value * incrementCount);
+            var text = newValue.ToString(Format, CultureInfo.CurrentCulture);
+            // A "g" format writes whole digits beyond its precision in exponent form and drops
+            // them, so such a value keeps its whole digits, as in FormatedText.
+            if (Math.Abs(newValue) >= 1 && (text.IndexOf('e') >= 0 || text.IndexOf('E') >= 0))
+            {
+                text = newValue.ToString("f0", CultureInfo.CurrentCulture);
+            }
+            return double.Parse(text, CultureInfo.CurrentCulture);
         }
 
         #endregion
@@ -764,8 +779,8 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
 
         protected override void OnPreviewTextBoxTextInput(TextCompositionEventArgs e)
         {
-            if (TryInsertTextToCaret(e.Text))
-                e.Handled = true;
+            TryInsertTextToCaret(e.Text);
+            e.Handled = true;
         }
 
         protected override void DoIncrement(int incrementCount)
@@ -789,7 +804,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 if (isTemp)
                 {
                     var newValue = GetIncrementedValue(temp, incrementCount);
-                    if (!Value.HasValue || newValue.CompareTo(Value.Value) < 0)
+                    if (newValue.CompareTo(Value ?? temp) < 0)
                     {
                         if (Minimum == null)
                         {
@@ -801,13 +816,13 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                             {
                                 Value = newValue;
                             }
-                            else if (Minimum.Value.CompareTo(Value.Value) < 0 && CanSetMinimum)
+                            else if (Minimum.Value.CompareTo(Value ?? temp) < 0 && CanSetMinimum)
                             {
                                 Value = Minimum.Value;
                             }
                         }
                     }
-                    else if (!Value.HasValue || newValue.CompareTo(Value.Value) > 0)
+                    else if (newValue.CompareTo(Value ?? temp) > 0)
                     {
                         if (Maximum == null)
                         {
@@ -819,7 +834,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                             {
                                 Value = newValue;
                             }
-                            else if (Maximum.Value.CompareTo(Value.Value) > 0 && CanSetMaximum)
+                            else if (Maximum.Value.CompareTo(Value ?? temp) > 0 && CanSetMaximum)
                             {
                                 Value = Maximum.Value;
                             }

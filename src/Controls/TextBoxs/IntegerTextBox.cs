@@ -103,7 +103,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 int defaultValue = 0;
                 ConvertToValue("0", out defaultValue);
                 bool canSetMinimum = (bool)GetValue(CanSetMinimumProperty);
-                if (Minimum.Value.CompareTo(defaultValue) == 0 && !IsZeroAllowed)
+                if (Minimum.HasValue && Minimum.Value.CompareTo(defaultValue) == 0 && !IsZeroAllowed)
                 {
                     canSetMinimum = false;
                 }
@@ -123,7 +123,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 int defaultValue = 0;
                 ConvertToValue("0", out defaultValue);
                 bool canSetMaximum = (bool)GetValue(CanSetMaximumProperty);
-                if (Maximum.Value.CompareTo(defaultValue) == 0 && !IsZeroAllowed)
+                if (Maximum.HasValue && Maximum.Value.CompareTo(defaultValue) == 0 && !IsZeroAllowed)
                 {
                     canSetMaximum = false;
                 }
@@ -327,7 +327,11 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             value = 0;
             if (!string.IsNullOrWhiteSpace(newValue))
             {
-                if (ConvertToValue(newValue, out value) && ValidateValueAndSetError(value))
+                if (!ConvertToValue(newValue, out value))
+                {
+                    Error = "Value should be a number";
+                }
+                else if (ValidateValueAndSetError(value))
                 {
                     validationResult = true;
                 }
@@ -360,7 +364,11 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             value = 0;
             if (!string.IsNullOrWhiteSpace(newValue))
             {
-                if (ConvertToValue(newValue, out value) && ValidateCustomValueAndSetError(value))
+                if (!ConvertToValue(newValue, out value))
+                {
+                    Error = "Value should be a number";
+                }
+                else if (ValidateCustomValueAndSetError(value))
                 {
                     validationResult = true;
                 }
@@ -784,9 +792,9 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         /// <param name="e">TextComposition Argument from PreviewTextInput event</param>
         protected override void OnPreviewTextBoxTextInput(TextCompositionEventArgs e)
         {
-            //Get the text input
-            if (TryInsertTextToCaret(e.Text))
-                e.Handled = true;
+            //Get the text input; what is not inserted is dropped
+            TryInsertTextToCaret(e.Text);
+            e.Handled = true;
         }
 
         /// <summary>
@@ -820,8 +828,8 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 {
                     var incrementedValue = GetIncrementedValue(value, incrementCount);
 
-                    //Checks whether there is no lastValue or the incremented value is lower than lastValue.
-                    if(!Value.HasValue || incrementedValue.CompareTo(Value.Value) < 0)
+                    //Checks whether the incremented value is lower than lastValue, or than the typed value when there is no lastValue.
+                    if(incrementedValue.CompareTo(Value ?? value) < 0)
                     {
                         //Check if there is a minimum value, 
                         //if there is no minimum value, there is no lower limit.
@@ -843,13 +851,13 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                         {
                             Value = incrementedValue;
                         }
-                        else if (Minimum.Value.CompareTo(Value.Value) < 0 && CanSetMinimum)
+                        else if (Minimum.Value.CompareTo(Value ?? value) < 0 && CanSetMinimum)
                         {
                             Value = Minimum.Value;
                         }
                     }
                     //Checks whether the incremented value is greater than lastValue.
-                    else if (Value.HasValue == false || incrementedValue.CompareTo(Value.Value) > 0)
+                    else if (incrementedValue.CompareTo(Value ?? value) > 0)
                     {
                         //Check if there is a maximum value, 
                         //if there is no maximum value, there is no upper limit.
@@ -871,7 +879,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                         {
                             Value = incrementedValue;
                         }
-                        else if (Maximum.Value.CompareTo(Value.Value) > 0 && CanSetMaximum)
+                        else if (Maximum.Value.CompareTo(Value ?? value) > 0 && CanSetMaximum)
                         {
                             Value = Maximum.Value;
                         }
@@ -1003,7 +1011,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         /// <returns>The incremented value</returns>
         protected int GetIncrementedValue(int value, int incrementCount)
         {
-            return int.Parse(((float)(value + Increment.Value * incrementCount)).ToString(Format, CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+            return value + Increment.Value * incrementCount;
         }
 
         #endregion Supporting functions

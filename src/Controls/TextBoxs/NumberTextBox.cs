@@ -214,7 +214,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 float zeroValue = 0;
                 ConvertToValue("0", out zeroValue);
                 bool result = (bool)GetValue(CanSetMinimumProperty);
-                if (Minimum.Value.CompareTo(zeroValue) == 0)
+                if (Minimum.HasValue && Minimum.Value.CompareTo(zeroValue) == 0)
                 {
                     if (!IsZeroAllowed)
                     {
@@ -236,7 +236,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 float zeroValue = 0;
                 ConvertToValue("0", out zeroValue);
                 bool result = (bool)GetValue(CanSetMaximumProperty);
-                if (Maximum.Value.CompareTo(zeroValue) == 0)
+                if (Maximum.HasValue && Maximum.Value.CompareTo(zeroValue) == 0)
                 {
                     if (!IsZeroAllowed)
                     {
@@ -422,7 +422,11 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             value = 0;
             if (!string.IsNullOrWhiteSpace(newValue))
             {
-                if (ConvertToValue(newValue, out value))
+                if (!ConvertToValue(newValue, out value))
+                {
+                    Error = "Value should be a number";
+                }
+                else
                 {
                     if (ValidateValueAndSetError(value))
                     {
@@ -474,7 +478,11 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             value = 0;
             if (!string.IsNullOrWhiteSpace(newValue))
             {
-                if (ConvertToValue(newValue, out value))
+                if (!ConvertToValue(newValue, out value))
+                {
+                    Error = "Value should be a number";
+                }
+                else
                 {
                     if (ValidateCustomValueAndSetError(value))
                     {
@@ -822,7 +830,15 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         /// <param name="incrementCount">The increment count.</param>
         protected float GetIncrementedValue(float value, int incrementCount)
         {
-            return float.Parse((value + Increment.Value * incrementCount).ToString(Format, CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+            float newValue = value + Increment.Value * incrementCount;
+            string text = newValue.ToString(Format, CultureInfo.CurrentCulture);
+            // A "g" format writes whole digits beyond its precision in exponent form and drops
+            // them, so such a value keeps its whole digits, as in FormatedText.
+            if (Math.Abs(newValue) >= 1 && (text.IndexOf('e') >= 0 || text.IndexOf('E') >= 0))
+            {
+                text = newValue.ToString("f0", CultureInfo.CurrentCulture);
+            }
+            return float.Parse(text, CultureInfo.CurrentCulture);
         }
 
         /// <summary>
@@ -882,7 +898,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 numberofRoundingPrecision = str3.Length;
             }
 
-            minimumString = CeilingRound(minimumValue, numberofRoundingPrecision).ToString(CultureInfo.CurrentCulture);
+            minimumString = (index > 0 ? CeilingRound(minimumValue, numberofRoundingPrecision) : minimumValue).ToString(CultureInfo.CurrentCulture);
 
             return minimumString;
         }
@@ -903,7 +919,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 string str3 = f.Substring(index);
                 numberofRoundingPrecision = str3.Length;
             }
-            maximumString = FloorRound(maximumValue, numberofRoundingPrecision).ToString(CultureInfo.CurrentCulture);
+            maximumString = (index > 0 ? FloorRound(maximumValue, numberofRoundingPrecision) : maximumValue).ToString(CultureInfo.CurrentCulture);
             return maximumString;
         }
 
@@ -963,10 +979,8 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         /// <param name="e">The <see cref="System.Windows.Input.TextCompositionEventArgs"/> instance containing the event data.</param>
         protected override void OnPreviewTextBoxTextInput(TextCompositionEventArgs e)
         {
-            if (TryInsertTextToCaret(e.Text))
-            {
-                e.Handled = true;
-            }
+            TryInsertTextToCaret(e.Text);
+            e.Handled = true;
         }
 
         /// <summary>
@@ -993,7 +1007,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 if (doIncrement)
                 {
                     float incrementedValue = GetIncrementedValue(tempValue, incrementCount);
-                    if (!Value.HasValue || incrementedValue.CompareTo(Value.Value) < 0)
+                    if (incrementedValue.CompareTo(Value ?? tempValue) < 0)
                     {
                         if (!Minimum.HasValue)
                         {
@@ -1005,13 +1019,13 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                             {
                                 Value = incrementedValue;
                             }
-                            else if (Minimum.Value.CompareTo(Value.Value) < 0 && CanSetMinimum)
+                            else if (Minimum.Value.CompareTo(Value ?? tempValue) < 0 && CanSetMinimum)
                             {
                                 Value = Minimum.Value;
                             }
                         }
                     }
-                    else if (!Value.HasValue || incrementedValue.CompareTo(Value.Value) > 0)
+                    else if (incrementedValue.CompareTo(Value ?? tempValue) > 0)
                     {
                         if (!Maximum.HasValue)
                         {
@@ -1023,7 +1037,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                             {
                                 Value = incrementedValue;
                             }
-                            else if (Maximum.Value.CompareTo(Value.Value) > 0 && CanSetMaximum)
+                            else if (Maximum.Value.CompareTo(Value ?? tempValue) > 0 && CanSetMaximum)
                             {
                                 Value = Maximum.Value;
                             }

@@ -276,7 +276,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         #region - Key Down -
         private void TextBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (((e.Key & Key.Z) == Key.Z) && (Keyboard.Modifiers == ModifierKeys.Control))
+            if ((e.Key == Key.Z) && (Keyboard.Modifiers == ModifierKeys.Control))
             {
                 e.Handled = true;
             }
@@ -479,7 +479,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         private void TextBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             TextBox.SelectAll();
-            if (IsKeyInput)
+            if (IsKeyInput && (process == null || process.HasExited))
                 process = Process.Start("osk.exe");
         }
         #endregion
