@@ -644,13 +644,13 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
 
         protected bool IsUpperCastNeed(double value)
         {
-            var isMax = false;
+            var isUpperCast = false;
             if (Minimum != null && Maximum != null &&
                 MinMaxMidValue().CompareTo(value) > 0)
             {
-                isMax = true;
+                isUpperCast = true;
             }
-            return isMax;
+            return isUpperCast;
         }
 
         protected string GenerateFormatedText(double currentValue)
@@ -658,19 +658,18 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             var formattedStringValue = currentValue.ToString(Format, CultureInfo.CurrentCulture);
             var isUpperCast = IsUpperCastNeed(currentValue);
 
-            var numberOfDigitsInCurrentValue = (int)Math.Log10(Math.Abs(currentValue)) + 1;
-            int currentValueIntPart;
-            var currentValuePrecision = currentValue;
-            var decimalsToFloorCurrentValue = 0;
+            var integralDigitCount = (int)Math.Log10(Math.Abs(currentValue)) + 1;
+            int precisionCount;
+            var decimalsToRound = 0;
             var isValidGFormat = false;
 
             if (Format.StartsWith("g", StringComparison.InvariantCultureIgnoreCase) &&
-                int.TryParse(Format.TrimStart('g', 'G'), out currentValueIntPart))
+                int.TryParse(Format.TrimStart('g', 'G'), out precisionCount))
             {
                 isValidGFormat = true;
-                if (currentValueIntPart > numberOfDigitsInCurrentValue)
+                if (precisionCount > integralDigitCount)
                 {
-                    decimalsToFloorCurrentValue = currentValueIntPart - numberOfDigitsInCurrentValue;
+                    decimalsToRound = precisionCount - integralDigitCount;
                 }
             }
 
@@ -678,8 +677,8 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             {
                 formattedStringValue =
                     (isUpperCast ?
-                     CeilingRound(currentValue, decimalsToFloorCurrentValue) :
-                     FloorRound(currentValue, decimalsToFloorCurrentValue)).ToString(CultureInfo.CurrentCulture);
+                     CeilingRound(currentValue, decimalsToRound) :
+                     FloorRound(currentValue, decimalsToRound)).ToString(CultureInfo.CurrentCulture);
             }
             return formattedStringValue;
         }
@@ -701,7 +700,6 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
 
         private string GenerateMinimumStringValue(double minimumValue)
         {
-            var returnString = string.Empty;
             var indexOfFirstHash = Format.IndexOf("#");
             var digitsAfterDot = 0;
             if (indexOfFirstHash > 0)
@@ -714,15 +712,14 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
 
         private string GenerateMaximumStringValue(double maximumValue)
         {
-            var returnString = string.Empty;
             var indexOfFirstHash = Format.IndexOf("#");
             var digitsAfterDot = 0;
             if (indexOfFirstHash > 0)
             {
                 digitsAfterDot = Format.Substring(indexOfFirstHash).Length;
             }
-            var lowestVal = indexOfFirstHash > 0 ? FloorRound(maximumValue, digitsAfterDot) : maximumValue;
-            return lowestVal.ToString(CultureInfo.CurrentCulture);
+            var highestVal = indexOfFirstHash > 0 ? FloorRound(maximumValue, digitsAfterDot) : maximumValue;
+            return highestVal.ToString(CultureInfo.CurrentCulture);
         }
 
         protected double FloorRound(double currentValue, int number)

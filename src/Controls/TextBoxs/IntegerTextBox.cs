@@ -669,25 +669,25 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
             //for lower value, check if the limit can be round down up to the significant number
             bool isCeiling = IsUpperCastNeed(currentValue);
 
-            int certainClip = (int)Math.Log10(Math.Abs(currentValue)) + 1;
-            int number = 0;
-            int cliping = 0;
-            bool isNotCertainValue = false;
+            int integralDigitCount = (int)Math.Log10(Math.Abs(currentValue)) + 1;
+            int precisionCount = 0;
+            int decimalsToRound = 0;
+            bool isValidGFormat = false;
             if (Format.StartsWith("g", StringComparison.InvariantCultureIgnoreCase) &&
-                int.TryParse(Format.TrimStart('g', 'G'), out number))
+                int.TryParse(Format.TrimStart('g', 'G'), out precisionCount))
             {
                 //when Format is "g*", we had the flexibility of adjusting the the board number
                 //since g of * represent significance of number
-                isNotCertainValue = true;
-                if (number > certainClip)
+                isValidGFormat = true;
+                if (precisionCount > integralDigitCount)
                 {
-                    cliping = number - certainClip;
+                    decimalsToRound = precisionCount - integralDigitCount;
                 }
             }
 
-            if (isNotCertainValue)
+            if (isValidGFormat)
             {
-                text = (isCeiling ? CeilingRound(currentValue, cliping) : FloorRound(currentValue, cliping)).ToString(CultureInfo.CurrentCulture);
+                text = (isCeiling ? CeilingRound(currentValue, decimalsToRound) : FloorRound(currentValue, decimalsToRound)).ToString(CultureInfo.CurrentCulture);
             }
 
             return text;
@@ -983,14 +983,14 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         /// <returns></returns>
         protected double MinMaxMidValue()
         {
-            double min = 0;
+            double midValue = 0;
 
             if (Minimum.HasValue && Maximum.HasValue)
             {
-                min = (Minimum.Value + Maximum.Value) / 2;
+                midValue = (Minimum.Value + Maximum.Value) / 2;
             }
 
-            return min;
+            return midValue;
         }
 
         /// <summary>

@@ -119,7 +119,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         {
             get
             {
-                return System.Globalization.NumberFormatInfo.CurrentInfo.NegativeSign;
+                return NumberFormatInfo.CurrentInfo.NegativeSign;
             }
         }
 
@@ -127,7 +127,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         {
             get
             {
-                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+                return NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
             }
         }
 
@@ -527,14 +527,14 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         {
             if (ValidationHandler != null)
             {
-                InputValidationArgs<float> v = new InputValidationArgs<float>()
+                InputValidationArgs<float> args = new InputValidationArgs<float>()
                 {
                     Value = value
                 };
-                ValidationHandler.Invoke(v);
-                if (!v.IsValid)
+                ValidationHandler.Invoke(args);
+                if (!args.IsValid)
                 {
-                    Error = v.Error;
+                    Error = args.Error;
                     return false;
                 }
             }
@@ -545,14 +545,14 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         {
             if (ValidationHandler != null)
             {
-                InputValidationArgs<float> v = new InputValidationArgs<float>()
+                InputValidationArgs<float> args = new InputValidationArgs<float>()
                 {
                     Value = value
                 };
-                ValidationHandler.Invoke(v);
-                if (!v.IsValid)
+                ValidationHandler.Invoke(args);
+                if (!args.IsValid)
                 {
-                    Error = v.Error;
+                    Error = args.Error;
                     return false;
                 }
             }
@@ -849,23 +849,22 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         protected string GenerateFormatedText(float currentValue)
         {
             string result = currentValue.ToString(Format, CultureInfo.CurrentCulture);
-            bool flag = IsUpperCastNeed(currentValue);
+            bool isUpperCast = IsUpperCastNeed(currentValue);
             int integralDigitCount = (int)Math.Log10(Math.Abs(currentValue)) + 1;
             int precisionCount = 0;
-            float tempCurrentValue = currentValue;
-            int updatedInputPrecisionCount = 0;
-            bool flag2 = false;
+            int decimalsToRound = 0;
+            bool isValidGFormat = false;
             if (Format.StartsWith("g", StringComparison.InvariantCultureIgnoreCase) && int.TryParse(Format.TrimStart('g', 'G'), out precisionCount))
             {
-                flag2 = true;
+                isValidGFormat = true;
                 if (precisionCount > integralDigitCount)
                 {
-                    updatedInputPrecisionCount = precisionCount - integralDigitCount;
+                    decimalsToRound = precisionCount - integralDigitCount;
                 }
             }
-            if (flag2)
+            if (isValidGFormat)
             {
-                result = (flag ? CeilingRound(currentValue, updatedInputPrecisionCount) : FloorRound(currentValue, updatedInputPrecisionCount)).ToString(CultureInfo.CurrentCulture);
+                result = (isUpperCast ? CeilingRound(currentValue, decimalsToRound) : FloorRound(currentValue, decimalsToRound)).ToString(CultureInfo.CurrentCulture);
             }
             return result;
         }
@@ -887,15 +886,12 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         private string GenerateMinimumStringValue(float minimumValue)
         {
             string minimumString = string.Empty;
-            string f = Format;
-            int index = f.IndexOf("#");
-            float tempMinimumValue = 0;
+            int index = Format.IndexOf("#");
             int numberofRoundingPrecision = 0;
 
             if (index > 0)
             {
-                string str3 = f.Substring(index);
-                numberofRoundingPrecision = str3.Length;
+                numberofRoundingPrecision = Format.Substring(index).Length;
             }
 
             minimumString = (index > 0 ? CeilingRound(minimumValue, numberofRoundingPrecision) : minimumValue).ToString(CultureInfo.CurrentCulture);
@@ -910,14 +906,11 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         private string GenerateMaximumStringValue(float maximumValue)
         {
             string maximumString = string.Empty;
-            string f = Format;
-            int index = f.IndexOf("#");
-            float tempMaximumValue = 0;
+            int index = Format.IndexOf("#");
             int numberofRoundingPrecision = 0;
             if (index > 0)
             {
-                string str3 = f.Substring(index);
-                numberofRoundingPrecision = str3.Length;
+                numberofRoundingPrecision = Format.Substring(index).Length;
             }
             maximumString = (index > 0 ? FloorRound(maximumValue, numberofRoundingPrecision) : maximumValue).ToString(CultureInfo.CurrentCulture);
             return maximumString;
@@ -929,8 +922,8 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         {
             if (number > 0)
             {
-                float numericDecimalCount = (float)Math.Pow(10, number);
-                float tempValue = currentValue * numericDecimalCount;
+                float factor = (float)Math.Pow(10, number);
+                float tempValue = currentValue * factor;
                 int finalValue = (int)tempValue;
                 double decDigit = tempValue - finalValue + 0.01;
 
@@ -938,8 +931,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
                 {
                     finalValue++;
                 }
-                var fromatedvalue = finalValue / numericDecimalCount;
-                return fromatedvalue;
+                return finalValue / factor;
             }
             return (float)Math.Floor(currentValue);
         }
@@ -948,15 +940,15 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         {
             if (number > 0)
             {
-                float numericDecimalCount = (float)Math.Pow(10, number);
-                float tempValue = currentValue * numericDecimalCount;
+                float factor = (float)Math.Pow(10, number);
+                float tempValue = currentValue * factor;
                 int finalValue = (int)tempValue;
-                double v = tempValue - finalValue;
-                if (v > 0.001)
+                double fraction = tempValue - finalValue;
+                if (fraction > 0.001)
                 {
                     finalValue++;
                 }
-                return finalValue / numericDecimalCount;
+                return finalValue / factor;
             }
             return (float)Math.Ceiling(currentValue);
         }
