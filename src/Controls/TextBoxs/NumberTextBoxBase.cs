@@ -268,7 +268,7 @@ namespace ZalmeFen.Controls.Components.Controls.TextBoxs
         {
             if (TextBox.IsFocused)
             {
-                DoIncrement(e.Delta / 120);
+                DoIncrement(e.Delta / Mouse.MouseWheelDeltaForOneLine);
             }
         }
         #endregion
