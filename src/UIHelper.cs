@@ -21,7 +21,7 @@ namespace ZalmeFen.Controls.Components
                 for (; obj != null; obj = VisualTreeHelper.GetParent(obj) as UIElement)
                 {
                     if (obj is TreeViewItem)
-                        return obj as UIElement;
+                        return obj;
                 }
             }
 

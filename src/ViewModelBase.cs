@@ -21,7 +21,7 @@ namespace ZalmeFen.Controls.Components
         [DebuggerStepThrough]
         protected void RaisePropertyChanged(string propertyName)
         {
-            this.PropertyChanged?.Invoke((object)this, new PropertyChangedEventArgs(propertyName));
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             this.OnPropertyChanged(propertyName);
         }
 
@@ -38,7 +38,7 @@ namespace ZalmeFen.Controls.Components
             }
             else
             {
-                propertyChanged((object)this, new PropertyChangedEventArgs(propertyName));
+                propertyChanged(this, new PropertyChangedEventArgs(propertyName));
                 this.OnPropertyChanged(propertyName);
             }
         }
@@ -60,7 +60,7 @@ namespace ZalmeFen.Controls.Components
             }
 
             PropertyInfo member = memberExpression.Member as PropertyInfo;
-            if (member == (PropertyInfo)null)
+            if (member == null)
             {
                 throw new ArgumentException("Argument is not a property", "propertyExpression");
             }

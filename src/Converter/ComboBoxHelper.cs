@@ -12,7 +12,7 @@ namespace ZalmeFen.Controls.Components.Converter
     {
         public static readonly DependencyProperty ItemsPopupBottomContentProperty =
                 DependencyProperty.RegisterAttached("ItemsPopupBottomContent", typeof(object),
-                typeof(ComboBoxHelper), new UIPropertyMetadata((PropertyChangedCallback)null));
+                typeof(ComboBoxHelper), new UIPropertyMetadata(null));
 
         /// <summary>
         /// Because of the empty string default, GetWatermark returns "" rather than null on
