@@ -76,10 +76,10 @@ namespace ZalmeFen.Controls.Components
         {
             // Ordinal comparison matches by character code, optionally ignoring case, with no
             // culture-specific rules.
-            StringComparison comparisionType = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+            StringComparison comparisonType = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
             foreach (string item in items)
             {
-                if (string.Compare(item, value, comparisionType) == 0)
+                if (string.Compare(item, value, comparisonType) == 0)
                     return true;
             }
 
@@ -125,7 +125,7 @@ namespace ZalmeFen.Controls.Components
             int position = -1;
             foreach (TSource firstItem in first)
             {
-                bool resetted = false;
+                bool wrapped = false;
                 while (true)
                 {
                     if (secondEnumerator.MoveNext())
@@ -139,13 +139,13 @@ namespace ZalmeFen.Controls.Components
                     }
                     else
                     {
-                        if (resetted)
+                        if (wrapped)
                             return false;
                         
                         secondEnumerator.Dispose();
                         secondEnumerator = second.GetEnumerator();
                         position = -1;
-                        resetted = true;
+                        wrapped = true;
                     }
                 }
             }

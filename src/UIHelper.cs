@@ -28,10 +28,10 @@ namespace ZalmeFen.Controls.Components
             return null;
         }
 
-        public static bool IsPositionAboveElement(UIElement i, Point relativePosition)
+        public static bool IsPositionAboveElement(UIElement element, Point relativePosition)
         {
-            // i must be a FrameworkElement, and the point must be relative to it.
-            if (relativePosition.Y < ((FrameworkElement)i).ActualHeight / 2)
+            // element must be a FrameworkElement, and the point must be relative to it.
+            if (relativePosition.Y < ((FrameworkElement)element).ActualHeight / 2)
                 return true;
             else
                 return false;
