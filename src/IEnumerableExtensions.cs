@@ -140,7 +140,10 @@ namespace ZalmeFen.Controls.Components
                     else
                     {
                         if (wrapped)
+                        {
+                            secondEnumerator.Dispose();
                             return false;
+                        }
                         
                         secondEnumerator.Dispose();
                         secondEnumerator = second.GetEnumerator();
@@ -150,6 +153,7 @@ namespace ZalmeFen.Controls.Components
                 }
             }
 
+            secondEnumerator.Dispose();
             return true;
         }
 

@@ -58,6 +58,29 @@ namespace ZalmeFen.Controls.Components.Tests
         }
 
         [Test]
+        public void SetEqualDisposesEveryEnumeratorOfTheSecondSequence()
+        {
+            int open = 0;
+            IEnumerable<int> Items()
+            {
+                open++;
+                try
+                {
+                    yield return 2;
+                    yield return 1;
+                }
+                finally
+                {
+                    open--;
+                }
+            }
+
+            Assert.That(new[] { 2, 1 }.SetEqual(Items()), Is.True);
+            Assert.That(new[] { 1, 3 }.SetEqual(Items()), Is.False);
+            Assert.That(open, Is.EqualTo(0));
+        }
+
+        [Test]
         public void ConvertIsLazyAndStartsAFreshPassForEachEnumeration()
         {
             int calls = 0;
